@@ -451,7 +451,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
 namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models {
     using System;
     using System.Collections.Generic;
-    using System.Data;
     using System.IO;
     using System.Reflection;
     using ORiN2.CAO.Provider.Utility;
@@ -1200,6 +1199,11 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models {
     }
     public abstract class BaseResponseModel : BaseModel {
         protected BaseResponseModel() { }
+    }
+    /// <summary>
+    /// Marks the models the service sends of its own accord: events and keep-alive frames.
+    /// </summary>
+    public interface IEventSource {
     }
     [CommandID(CommandID.OnMessage)]
     public class CaoSQLMessageEventModel : BaseResponseModel, IEventSource {
