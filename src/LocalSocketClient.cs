@@ -584,6 +584,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 		/// </summary>
 		private void EventProc()
 		{
+			var stream = this._stream;
 			try
 			{
 				while (true)
@@ -680,8 +681,9 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 			finally
 			{
 				// Disconnect runs on a new thread because it joins _msgThread; calling it here on
-				// the message thread itself would make the thread wait for its own exit.
-				new Thread(Disconnect).Start();
+				// the message thread itself would make the thread wait for its own exit. It closes
+				// only the link this thread read, not one that an Open after Disconnect has made.
+				new Thread(() => { lock (this) { if (this._stream == stream) { Disconnect(); } } }).Start();
 			}
 		}
 

@@ -1,0 +1,83 @@
+namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
+{
+    using System;
+    using System.Net.Sockets;
+    using System.Threading;
+    using CaoSQLExternalTriggerDispatcher.LocalSocket.Models;
+    using LocalService;
+    using Xunit;
+    using static ServiceFixture;
+
+    /// <summary>
+    /// The rules the jobs rest on: where the client connects, a link that closes under it, and an
+    /// answer that does not come in time.
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public class RuleTests
+    {
+        [Fact]
+        public void ConnectsToThePortTheRegistryNames()
+        {
+            try
+            {
+                UseOtherPort();
+                Assert.ThrowsAny<SocketException>(() => new LocalSocketClient());
+                var other = new StandInService("Project2", "CtrlX");
+                other.Start();
+                try
+                {
+                    using (var client = new LocalSocketClient())
+                    {
+                        Assert.Equal("Project2", client.GetProjectName());
+                    }
+                }
+                finally
+                {
+                    other.Stop();
+                }
+            }
+            finally
+            {
+                ResetPort();
+            }
+            using (var client = new LocalSocketClient())
+            {
+                Assert.Equal(Project, client.GetProjectName());
+            }
+        }
+
+        [Fact]
+        public void ClientNoticesTheLinkClosing()
+        {
+            var other = new StandInService("Project2", "CtrlX");
+            try
+            {
+                UseOtherPort();
+                other.Start();
+                using (var client = new LocalSocketClient())
+                {
+                    var closed = new ManualResetEventSlim();
+                    client.ConnectionClosed += (s, e) => closed.Set();
+                    other.Stop();
+                    Assert.True(closed.Wait(5000));
+                    Assert.False(client.IsOpen);
+                    Assert.Throws<ConnectionClosedException>(() => client.GetProjectName());
+                }
+            }
+            finally
+            {
+                ResetPort();
+            }
+        }
+
+        [Fact]
+        public void NoAnswerInTimeThrowsAndTheLinkStaysUsable()
+        {
+            using (var client = new LocalSocketClient())
+            {
+                Assert.Throws<TimeoutException>(() => client.GetProjectName(0));
+                Assert.Equal(Project, client.GetProjectName());
+            }
+        }
+    }
+}
