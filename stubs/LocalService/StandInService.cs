@@ -169,12 +169,13 @@ namespace LocalService
                         Send(connection, answer);
                     }
                     Console.WriteLine("#{0} {1} {2} -> {3}", connection.Id, request.GetType().Name.Replace("RequestModel", ""),
-                        Describe(request.GetObjectData()), answer is ErrorModel ? "error: " + ((ErrorModel)answer).ErrorMsg : Describe(answer.GetObjectData()));
+                        Describe(request.GetObjectData()), answer is ErrorModel ? "error: " + ((ErrorModel)answer).ErrorMsg
+                        : answer is AckModel ? "ack" : Describe(answer.GetObjectData()));
                 }
             }
             catch (Exception e)
             {
-                Console.WriteLine("#{0} {1}", connection.Id, e.Message);
+                Console.WriteLine("#{0} {1}", connection.Id, e is ConnectionClosedException ? "closed" : e.Message);
             }
             finally
             {
