@@ -60,6 +60,7 @@ namespace LocalService
         private readonly List<Connection> _connections = new List<Connection>();
         private readonly object _sync = new object();
         private TcpListener _listener;
+        private Thread _acceptThread;
         private Timer _keepAlive;
         private int _connectionCount;
         private int _messageCount;
@@ -86,7 +87,8 @@ namespace LocalService
             _listener = new TcpListener(IPAddress.Loopback, LocalSocketClient.GetServerPort());
             _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
+            _acceptThread = new Thread(AcceptLoop) { IsBackground = true };
+            _acceptThread.Start();
             _keepAlive = new Timer(state => Broadcast(new KeepAliveModel(), false), null, 3000, 3000);
         }
 
@@ -94,6 +96,8 @@ namespace LocalService
         {
             _keepAlive.Dispose();
             _listener.Stop();
+            // Once the accept thread has ended, no connection is added behind the list's back.
+            _acceptThread.Join();
             Connection[] connections;
             lock (_connections)
             {
