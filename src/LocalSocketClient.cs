@@ -683,7 +683,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 				// Disconnect runs on a new thread because it joins _msgThread; calling it here on
 				// the message thread itself would make the thread wait for its own exit. It closes
 				// only the link this thread read, not one that an Open after Disconnect has made.
-				new Thread(() => { lock (this) { if (this._stream == stream) { Disconnect(); } } }).Start();
+				new Thread(() => Disconnect(stream)).Start();
 			}
 		}
 
@@ -704,11 +704,19 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 		/// </summary>
 		public void Disconnect()
 		{
+			Disconnect(null);
+		}
+
+		/// <summary>
+		/// Given a stream, it closes the link only while that stream is still the open one.
+		/// </summary>
+		private void Disconnect(NetworkStream onlyStream)
+		{
 			try
 			{
 				lock (this)
 				{
-					if (this._client == null)
+					if (this._client == null || (onlyStream != null && onlyStream != this._stream))
 					{
 						return;
 					}
