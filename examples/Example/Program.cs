@@ -13,7 +13,18 @@ namespace Example
     {
         public static void Main()
         {
-            using (var client = new LocalSocketClient())
+            LocalSocketClient client;
+            try
+            {
+                client = new LocalSocketClient();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("cannot connect to the local service: {0}", e.Message);
+                return;
+            }
+
+            using (client)
             {
                 client.SetApplicationName("Example");
                 client.OnChangeItem += (s, e) => Console.WriteLine("  event OnChangeItem: {0}/{1}", e.ControllerName, e.ItemName);
