@@ -251,8 +251,6 @@ namespace LocalService
                     return new GetControllerNamesResponseModel { ControllerNames = _controllers.Select(c => c.Name).ToArray() };
                 case GetItemNamesRequestModel m:
                     return new GetItemNamesResponseModel { ItemNames = FindController(m.ControllerName).Items.Select(i => i.Name).ToArray() };
-                case GetValueExRequestModel _:
-                    break;
                 case GetValueRequestModel m:
                     return GetValue(m);
                 case PutValueRequestModel m:
@@ -326,9 +324,9 @@ namespace LocalService
 
         /// <summary>
         /// An empty item name reads a controller property; Index and Count are computed from the
-        /// lists.
+        /// lists. A multi-rank value is read only when the request is the Ex one.
         /// </summary>
-        private object ReadProperty(string controllerName, string itemName, string property)
+        private object ReadProperty(string controllerName, string itemName, string property, bool multiRank)
         {
             var controller = FindController(controllerName);
             var node = string.IsNullOrEmpty(itemName) ? controller : FindItem(controller, itemName);
@@ -347,7 +345,7 @@ namespace LocalService
                 throw new COMException("Unknown property " + property + ".", E_INVALIDARG);
             }
             var array = value as Array;
-            if (array != null && array.Rank > 1)
+            if (array != null && array.Rank > 1 && !multiRank)
             {
                 throw new COMException("A multi-rank value needs GetValueEx.", E_INVALIDARG);
             }
@@ -356,7 +354,7 @@ namespace LocalService
 
         private GetValueResponseModel GetValue(GetValueRequestModel request)
         {
-            var response = new GetValueResponseModel();
+            var response = request is GetValueExRequestModel ? new GetValueExResponseModel() : new GetValueResponseModel();
             foreach (var item in request.ItemList)
             {
                 bool success = true;
@@ -364,7 +362,7 @@ namespace LocalService
                 int hresult = 0;
                 try
                 {
-                    value = ReadProperty(item.ControllerName, item.ItemName, item.Property);
+                    value = ReadProperty(item.ControllerName, item.ItemName, item.Property, request is GetValueExRequestModel);
                 }
                 catch (COMException e)
                 {

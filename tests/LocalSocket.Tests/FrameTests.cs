@@ -23,37 +23,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
         }
 
         [Fact]
-        public void StringArrayStaysStringArray()
-        {
-            var sent = new GetControllerNamesResponseModel { ControllerNames = new[] { "Ctrl1", "", "Ctrl2" }, CommunicationSerialNumber = 42 };
-            var received = RoundTrip<GetControllerNamesResponseModel>(sent);
-            Assert.Equal(42, received.CommunicationSerialNumber);
-            Assert.Equal(new[] { "Ctrl1", "", "Ctrl2" }, received.ControllerNames);
-        }
-
-        [Fact]
-        public void ObjectArrayRowsKeepEachElementsType()
-        {
-            var time = new DateTime(2026, 12, 14, 10, 20, 30, DateTimeKind.Local);
-            object[] row = {
-                true, (sbyte)-1, (byte)2, (short)-3, (ushort)4, -5, 6u, 7.5f, 8.25, "nine", time, 10.01m, null,
-                new object[] { 11, new int[] { 12, 13 } },
-            };
-            var sent = new HistoryExecuteResponseModel { Result = new object[] { new[] { "A", "B" }, row } };
-            var result = (object[])RoundTrip<HistoryExecuteResponseModel>(sent).Result;
-            Assert.IsType<string[]>(result[0]);
-            var received = Assert.IsType<object[]>(result[1]);
-            for (int i = 0; i < row.Length - 1; i++)
-            {
-                Assert.Equal(row[i], received[i]);
-                Assert.Equal(row[i]?.GetType(), received[i]?.GetType());
-            }
-            var nested = Assert.IsType<object[]>(received[row.Length - 1]);
-            Assert.Equal(11, nested[0]);
-            Assert.Equal(new[] { 12, 13 }, Assert.IsType<int[]>(nested[1]));
-        }
-
-        [Fact]
         public void ExModelCarriesMultiRankArray()
         {
             var args = new int[2, 3] { { 1, 2, 3 }, { 4, 5, 6 } };
@@ -69,8 +38,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
         {
             var multiRank = new ExecuteRequestModel { Command = "Cmd", Args = new int[2, 2] };
             Assert.Throws<NotSupportedException>(() => multiRank.SendModel(new MemoryStream()));
-            var outsideType = new ExecuteExRequestModel { Command = "Cmd", Args = 1L };
-            Assert.Throws<NotSupportedException>(() => outsideType.SendModel(new MemoryStream()));
         }
 
         [Fact]

@@ -100,6 +100,12 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
                 Assert.True(client.PutValueEx(ex).ItemList[0].IsSuccess);
                 Assert.Equal(3, Read(client, "Ctrl1", "Write1", ItemProperties.PrevValue).Value);
                 Assert.False(Read(client, "Ctrl1", "Write1", ItemProperties.Value).IsSuccess);
+                var readEx = new GetValueExRequestModel();
+                readEx.ItemList.Add(new GetValueRequestItemModel("Ctrl1", "Write1", ItemProperties.Value));
+                readEx.ItemList.Add(new GetValueRequestItemModel("Ctrl1", "Fixed1", ItemProperties.Value));
+                var values = Assert.IsType<GetValueExResponseModel>(client.GetValue(readEx)).ItemList;
+                Assert.Equal(grid, Assert.IsType<int[,]>(values[0].Value));
+                Assert.Equal(5, values[1].Value);
                 client.RemoveItem("Ctrl1", "Write1");
                 client.RemoveItem("Ctrl1", "Fixed1");
             }
