@@ -354,7 +354,8 @@ namespace LocalService
 
         private GetValueResponseModel GetValue(GetValueRequestModel request)
         {
-            var response = request is GetValueExRequestModel ? new GetValueExResponseModel() : new GetValueResponseModel();
+            bool multiRank = request is GetValueExRequestModel;
+            var response = multiRank ? new GetValueExResponseModel() : new GetValueResponseModel();
             foreach (var item in request.ItemList)
             {
                 bool success = true;
@@ -362,7 +363,7 @@ namespace LocalService
                 int hresult = 0;
                 try
                 {
-                    value = ReadProperty(item.ControllerName, item.ItemName, item.Property, request is GetValueExRequestModel);
+                    value = ReadProperty(item.ControllerName, item.ItemName, item.Property, multiRank);
                 }
                 catch (COMException e)
                 {
