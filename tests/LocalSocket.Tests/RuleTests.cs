@@ -1,8 +1,10 @@
 namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
 {
     using System;
+    using System.Net;
     using System.Net.Sockets;
     using System.Threading;
+    using System.Threading.Tasks;
     using CaoSQLExternalTriggerDispatcher.LocalSocket.Models;
     using LocalService;
     using Xunit;
@@ -73,10 +75,39 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
         [Fact]
         public void NoAnswerInTimeThrowsAndTheLinkStaysUsable()
         {
-            using (var client = new LocalSocketClient())
+            // A peer that answers the first request only after the client gave up on it.
+            var peer = new TcpListener(IPAddress.Loopback, UseOtherPort());
+            peer.Start();
+            try
             {
-                Assert.Throws<TimeoutException>(() => client.GetProjectName(0));
-                Assert.Equal(Project, client.GetProjectName());
+                var answering = Task.Run(() =>
+                {
+                    using (var link = peer.AcceptTcpClient())
+                    {
+                        var stream = link.GetStream();
+                        for (int i = 0; i < 2; i++)
+                        {
+                            var request = BaseModel.ReceiveModel(stream);
+                            if (i == 0)
+                            {
+                                Thread.Sleep(500);
+                            }
+                            new GetProjectNameResponseModel("Answer" + i) { CommunicationSerialNumber = request.CommunicationSerialNumber }.SendModel(stream);
+                        }
+                    }
+                });
+                using (var client = new LocalSocketClient())
+                {
+                    Assert.Throws<TimeoutException>(() => client.GetProjectName(100));
+                    // The late answer to the first request is dropped, not taken for the second.
+                    Assert.Equal("Answer1", client.GetProjectName());
+                }
+                answering.Wait();
+            }
+            finally
+            {
+                peer.Stop();
+                ResetPort();
             }
         }
     }
