@@ -193,6 +193,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
             _maxClientCount = maxClientCount;
 
             _clientCreateThread = new Thread(ClientCreateThread);
+            _clientCreateThread.IsBackground = true;
             _clientCreateThread.Start();
         }
         /// <summary>
@@ -220,10 +221,14 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
                         } catch {
                         }
                     }
+                    // Emptied so that a wrapper disposed later gives nothing back to the disposed
+                    // cache and does not touch the leasable event.
+                    _createdClientSet.Clear();
                 }
                 _stopEvent.Dispose();
                 _waitingEvent.Dispose();
                 _clientCreatableEvent.Dispose();
+                _leasableEvent.Dispose();
             }
         }
         private void ClientCreateThread()
@@ -388,7 +393,11 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
                 client.ConnectionClosed += ConnectionClosedHandler;
                 client.Open();
                 lock (_syncRoot) {
-                    _createdClientSet.Add(client);
+                    // A connection that closed before this point has already been through
+                    // ReleaseClient, so it is not counted against the limit.
+                    if (client.IsOpen) {
+                        _createdClientSet.Add(client);
+                    }
                     // Reaching the maximum blocks further creation until ReleaseClient removes a
                     // connection.
                     if (_createdClientSet.Count == _maxClientCount) {
@@ -397,6 +406,8 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
                 }
                 return client;
             } catch (Exception) {
+                client.ConnectionClosed -= ConnectionClosedHandler;
+                client.Dispose();
             }
             return null;
         }

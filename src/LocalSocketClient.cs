@@ -188,6 +188,10 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 							{ }
 							this._stream = null;
 						}
+						if (this._client != null)
+						{
+							this._client.Close();
+						}
 						this._client = null;
 						this._isOpen = false;
 						throw;
@@ -502,7 +506,16 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 			lock (this._eventLocker)
 			{
 				this._eventRef++;
-				RegisterEvent();
+				try
+				{
+					RegisterEvent();
+				}
+				catch
+				{
+					// The handler is not attached when registering fails, so it is not counted.
+					this._eventRef--;
+					throw;
+				}
 			}
 		}
 

@@ -4,6 +4,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
     using System.Collections.Concurrent;
     using System.Data;
     using System.Linq;
+    using System.Reflection;
     using System.Threading;
     using CaoSQLExternalTriggerDispatcher.LocalSocket.Models;
     using Xunit;
@@ -255,6 +256,9 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
         public void PoolsConnections()
         {
             var cache = new LocalSocketClientCache(1);
+            // The cache's thread must not keep the process alive when a program ends without Dispose.
+            var thread = typeof(LocalSocketClientCache).GetField("_clientCreateThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(((Thread)thread.GetValue(cache)).IsBackground);
             var first = cache.GetCachedClient();
             Assert.Equal(Project, first.GetProjectName());
             Assert.Throws<TimeoutException>(() => cache.GetCachedClient(300));
