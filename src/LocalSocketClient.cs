@@ -200,6 +200,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 					// The reader thread starts only after _stream is set, because EventProc reads
 					// that field directly.
 					this._msgThread = new Thread(EventProc);
+					this._msgThread.IsBackground = true;
 					this._msgThread.Start();
 				}
 			}
@@ -693,10 +694,11 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 			}
 			finally
 			{
-				// Disconnect runs on a new thread because it joins _msgThread; calling it here on
-				// the message thread itself would make the thread wait for its own exit. It closes
+				// Disconnect runs on a pool thread because it joins _msgThread; calling it here on
+				// the message thread itself would make the thread wait for its own exit. A pool
+				// thread can still be had while the process exits, when no new thread can. It closes
 				// only the link this thread read, not one that an Open after Disconnect has made.
-				new Thread(() => Disconnect(stream)).Start();
+				ThreadPool.QueueUserWorkItem(s => Disconnect(stream));
 			}
 		}
 

@@ -23,12 +23,20 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Tests
             using (var client = new LocalSocketClient())
             {
                 Assert.True(client.IsOpen);
+                // The reader thread must not keep the process alive when a program ends without Dispose.
+                var reader = typeof(LocalSocketClient).GetField("_msgThread", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True(((Thread)reader.GetValue(client)).IsBackground);
                 Assert.NotNull(client.LocalEndPoint);
                 int closed = 0;
                 client.ConnectionClosed += (s, e) => closed++;
-                client.Disconnect();
-                Assert.False(client.IsOpen);
-                client.Open();
+                // Held across both calls, the client's own lock lets the closed link's reader reach
+                // Disconnect only once the new link is open.
+                lock (client)
+                {
+                    client.Disconnect();
+                    Assert.False(client.IsOpen);
+                    client.Open();
+                }
                 // Long enough for the closed link's reader to have ended without touching the new link.
                 Thread.Sleep(500);
                 Assert.Equal(Project, client.GetProjectName());
