@@ -119,11 +119,11 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 		internal static int GetServerPort()
 		{
 			var port = DEFAULT_SERVER_PORT;
-			using (var key = Registry.ClassesRoot.OpenSubKey(@"Software\CaoSQL", false))
+			using (var key = Registry.ClassesRoot.OpenSubKey(KEY_CAO_SQL, false))
 			{
 				try
 				{
-					port = Convert.ToInt32(key.GetValue(@"LocalServerPort", DEFAULT_SERVER_PORT));
+					port = Convert.ToInt32(key.GetValue(SERVER_PORT_VALUE_NAME, DEFAULT_SERVER_PORT));
 				}
 				catch
 				{ }
@@ -242,7 +242,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 			using (var controller = new ReponseController())
 			{
 				int? key = null;
-				int t;
 
 				try
 				{
@@ -265,8 +264,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 						graph.SendModel(this._stream);
 					}
 
-					t = timeout ?? this.Timeout;
-					if (!controller.WaitOne(t))
+					if (!controller.WaitOne(timeout ?? this.Timeout))
 					{
 						throw new TimeoutException();
 					}
