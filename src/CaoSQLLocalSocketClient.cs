@@ -386,8 +386,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
                 return client;
             }
             try {
-                // 0x1388 is 5000.
-                client = new LocalSocketClient(false, 0x1388);
+                client = new LocalSocketClient(false, 5000);
                 // Hooked before Open so that a close during or just after opening still releases
                 // the connection.
                 client.ConnectionClosed += ConnectionClosedHandler;
@@ -415,7 +414,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket {
         /// Waits up to timeout milliseconds (5000 by default) for a connection from the background
         /// thread, and throws TimeoutException if none arrives in time or the cache stops first.
         /// </summary>
-        public ILocalSocketClient GetCachedClient(int timeout = 0x1388)
+        public ILocalSocketClient GetCachedClient(int timeout = 5000)
         {
             lock (_disposedSyncRoot) {
                 if (_disposed) {
