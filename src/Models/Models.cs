@@ -77,8 +77,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// </summary>
         internal override void SetObjectData(object objData)
         {
-            var tmpArr = objData as string[];
-            m_ControllerNames = tmpArr;
+            m_ControllerNames = objData as string[];
         }
 
         #endregion BaseModel
@@ -229,7 +228,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             foreach (var item in (objData as object[]))
             {
                 var addItem = new GetValueResponseItemModel();
-                addItem.SetObjectData((object)item);
+                addItem.SetObjectData(item);
                 ItemList.Add(addItem);
             }
         }
@@ -279,11 +278,9 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// </summary>
         internal override void SetObjectData(object objData)
         {
-            var tmpArr = (objData as object[]);
-
             ItemList.Clear();
 
-            foreach (var item in tmpArr)
+            foreach (var item in (objData as object[]))
             {
                 var addItem = new GetValueRequestItemModel();
                 addItem.SetObjectData(item);
