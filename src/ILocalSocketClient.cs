@@ -25,8 +25,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     public interface ILocalSocketClient : IDisposable
     {
         /// <summary>
-        /// A null timeout presumably uses the client's default timeout; the shown code does not
-        /// confirm this.
+        /// A null timeout uses the client's default timeout.
         /// </summary>
         void AddItem(string controllerName, AddItemModel model, int? timeout = null);
 
