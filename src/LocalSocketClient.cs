@@ -601,7 +601,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 			{
 				while (true)
 				{
-					var obj = BaseModel.ReceiveModel(this._stream);
+					var obj = BaseModel.ReceiveModel(stream);
 					if (obj is ConnectionErrorModel)
 					{
 						throw new DataTransfarException(((ErrorModel)obj).ErrorMsg, null);
